@@ -39,7 +39,7 @@ namespace MIDIKeyboard
         {
             // All four links share this handler; the shell opens http links in the browser and
             // mailto in the mail client.
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 

@@ -514,17 +514,17 @@ namespace MIDIKeyboard
 
         private void AdjustColorNorm_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ColorNormView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Normal1, ColorHelper.ColorHelp.GetColor(7).Normal2, e.NewValue);
+            ColorNormView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Normal1, global::ColorHelper.ColorHelp.GetColor(7).Normal2, e.NewValue);
         }
 
         private void AdjustColorSel_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ColorSelView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Selected1, ColorHelper.ColorHelp.GetColor(7).Selected2, e.NewValue);
+            ColorSelView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Selected1, global::ColorHelper.ColorHelp.GetColor(7).Selected2, e.NewValue);
         }
 
         private void AdjustColorAct_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ColorActView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Activated1, ColorHelper.ColorHelp.GetColor(7).Activated2, e.NewValue);
+            ColorActView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Activated1, global::ColorHelper.ColorHelp.GetColor(7).Activated2, e.NewValue);
         }
 
         /// <summary>
@@ -535,11 +535,11 @@ namespace MIDIKeyboard
         /// </summary>
         private Brush UpdateChordColors(Color color1, Color color2, double adjustval)
         {
-            ColorHelper.ColorHelp.RGB2HSL(color1, out double H, out double S, out double L);
-            color1 = ColorHelper.ColorHelp.HSL2RGB(H * 360, S, L * (1 + (adjustval / 100)));
+            global::ColorHelper.ColorHelp.RGB2HSL(color1, out double H, out double S, out double L);
+            color1 = global::ColorHelper.ColorHelp.HSL2RGB(H * 360, S, L * (1 + (adjustval / 100)));
 
-            ColorHelper.ColorHelp.RGB2HSL(color2, out H, out S, out L);
-            color2 = ColorHelper.ColorHelp.HSL2RGB(H * 360, S, L * (1 + (adjustval / 100)));
+            global::ColorHelper.ColorHelp.RGB2HSL(color2, out H, out S, out L);
+            color2 = global::ColorHelper.ColorHelp.HSL2RGB(H * 360, S, L * (1 + (adjustval / 100)));
 
             return new LinearGradientBrush(color1, color2, new Point(0, 0), new Point(0, 1));
 
@@ -551,11 +551,11 @@ namespace MIDIKeyboard
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            ColorNormView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Normal1, ColorHelper.ColorHelp.GetColor(7).Normal2, PrgSet.ColorNormAddL);
+            ColorNormView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Normal1, global::ColorHelper.ColorHelp.GetColor(7).Normal2, PrgSet.ColorNormAddL);
 
-            ColorSelView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Selected1, ColorHelper.ColorHelp.GetColor(7).Selected2, PrgSet.ColorSelAddL);
+            ColorSelView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Selected1, global::ColorHelper.ColorHelp.GetColor(7).Selected2, PrgSet.ColorSelAddL);
 
-            ColorActView.Background = UpdateChordColors(ColorHelper.ColorHelp.GetColor(7).Activated1, ColorHelper.ColorHelp.GetColor(7).Activated2, PrgSet.ColorActAddL);
+            ColorActView.Background = UpdateChordColors(global::ColorHelper.ColorHelp.GetColor(7).Activated1, global::ColorHelper.ColorHelp.GetColor(7).Activated2, PrgSet.ColorActAddL);
             // Rounds the key count to whole octaves, e.g. 61 keys gives 5. Setting the slider
             // raises sldOctaves_ValueChanged, which writes the key count back as a multiple of 12.
             sldOctaves.Value = Math.Round(PrgSet.PianoKeyCount / 12d);

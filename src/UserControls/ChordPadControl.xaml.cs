@@ -10,7 +10,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using static UserControls.BellControl;
+using System.Windows.Data;
 using System.Windows.Media;
 using static UserControls.ChordPadControl;
 

@@ -206,7 +206,7 @@ namespace UserControls
         /// re-places it with AutoPos. Tags are renumbered before AutoPos and the indicators are
         /// refreshed after it, because both rely on index order.
         /// </summary>
-        public void AddChordPad(List<int> ChordNotes, ChordPadSettings chordPadSetup, bool findsAutoPos, bool noAutoWarp = false)
+        public void AddChordPad(List<int> ChordNotes, ChordPadSettings chordPadSetup, bool findsAutoPos = false, bool noAutoWarp = false)
         {
             ChordPadControl cpd1 = new ChordPadControl()
             {
