@@ -435,6 +435,7 @@ namespace MIDIKeyboard
 
             foreach (var sd in ud1[cp].ChordPadList)
                 ChordPadMgr1.AddChordPad(sd.Notes, sd);
+            SetChordPadDefaults();
 
             for (int i = 0; i < ChordPadMgr1.ChordPads.Count; i++)
                 ChordPadMgr1.ChordPads[i].Selected = false;
@@ -1032,7 +1033,7 @@ namespace MIDIKeyboard
                     // Clicking the piano in edit mode writes the piano selection into the selected
                     // pad. ConvertTempToUndo commits the snapshot taken on mouse-down, so the undo
                     // step holds the notes as they were before the click.
-                    if (bolChordEditMode == true && iSelectedChordPad > -1)
+                    if (bolChordEditMode == true && iSelectedChordPad > -1 && e.IsMouseTriggered)
                     {
                         ConvertTempToUndo();
                         bolFileSaved = false;
@@ -1374,6 +1375,10 @@ namespace MIDIKeyboard
                 {
                     PrgSet = f1.ProgramSet;
                     CreateFileHistory(PrgSet.FileHistory);
+                    Width = PrgSet.Width;
+                    Height = PrgSet.Height;
+                    Left = PrgSet.Left;
+                    Top = PrgSet.Top;
 
                     DataContext = null;
                     DataContext = this;
@@ -1402,7 +1407,8 @@ namespace MIDIKeyboard
         {
             var f1 = new FileHelper();
             PrgSet.FileHistory = GetFileHistory();
-            f1.ProgramSet = PrgSet;
+            // A clone, so the file-only values below leave the live settings unchanged.
+            f1.ProgramSet = (ProgramSettings)PrgSet.Clone();
             // Layout files carry no file history; the history is stored only in the settings file
             // written by SaveSettingFile.
             f1.ProgramSet.FileHistory.Clear();
@@ -1435,7 +1441,7 @@ namespace MIDIKeyboard
                 f1.ProgramSet.Instrument = PrgSet.InstrumentInFile;
 
             if (PrgSet.AutoPianoKeyCount)
-                PrgSet.PianoKeyCount = PrgSet.PianoKeyCountFixedVal;
+                f1.ProgramSet.PianoKeyCount = PrgSet.PianoKeyCountFixedVal;
             var chord_list = GenerateCPList();
 
             f1.ChordPadSets = chord_list;
@@ -1530,10 +1536,9 @@ namespace MIDIKeyboard
             var instNum = PrgSet.Instrument;
 
             // Without a remembered output, the first device whose name contains "GS" is used. If
-            // none matches, the index stays -1 and no output is opened. The last device is never
-            // checked.
+            // none matches, the index stays -1 and no output is opened.
             if (outNum == -1)
-                for (int i = 0; i < OutPortsDropdown.Items.Count - 1; i++)
+                for (int i = 0; i < OutPortsDropdown.Items.Count; i++)
                     if ((OutPortsDropdown.Items[i] as string).Contains("GS"))
                     {
                         outNum = i;
@@ -1912,7 +1917,7 @@ namespace MIDIKeyboard
                         if (ChordPadMgr1.ChordPads[j].ChordNotes[i] + Halftones < 0)
                             return;
 
-                        if (ChordPadMgr1.ChordPads[j].ChordNotes[i] + Halftones > Piano1.LowestNote + Piano1.KeyCount)
+                        if (ChordPadMgr1.ChordPads[j].ChordNotes[i] + Halftones > Piano1.LowestNote + Piano1.KeyCount - 1)
                             return;
 
                         if (ChordPadMgr1.ChordPads[j].ChordNotes[i] + Halftones < Piano1.LowestNote)
@@ -2051,14 +2056,14 @@ namespace MIDIKeyboard
             var opt1 = new OptionsDialog();
             // The dialog edits a clone. Cancelling leaves PrgSet untouched, and OK replaces it as
             // a whole before everything is reapplied.
+            // The port combo is filled first, so the PrgSet setter can select MIDIOutName2 in it.
+            opt1.OutPortsDropdown2.ItemsSource = OutPortsDropdown.Items;
             opt1.PrgSet = (ProgramSettings)PrgSet.Clone();
             opt1.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             opt1.Owner = this;
 
-            opt1.OutPortsDropdown2.ItemsSource = OutPortsDropdown.Items;
-
             if (opt1.OutPortsDropdown2.SelectedIndex == -1)
-                for (int i = 0; i < opt1.OutPortsDropdown2.Items.Count - 1; i++)
+                for (int i = 0; i < opt1.OutPortsDropdown2.Items.Count; i++)
                     if ((opt1.OutPortsDropdown2.Items[i] as string).Contains("GS"))
                     {
                         opt1.OutPortsDropdown2.SelectedIndex = i;
@@ -2383,6 +2388,7 @@ namespace MIDIKeyboard
         private void chkPrgSetting_Change(object sender, RoutedEventArgs e)
 
         {
+            ChordPadMgr1.MouseOverTrigger = chkMouseOverTrigger.IsChecked == true;
             SetChordPadDefaults();
             if ((PrgSet.NoteDurationEndless != true) || (PrgSet.NoteDurationEnabled != true))
                 ChordPadMgr1.ResetChordPadStates(false, true, true);
@@ -3005,7 +3011,7 @@ namespace MIDIKeyboard
         /// </summary>
         private void mnuQueue_Click(object sender, RoutedEventArgs e)
         {
-            var ceDlg = new ChordQueueEditDialog();
+            var ceDlg = new ChordQueueEditDialog() { Owner = this };
             StoreUndo(ref TempUndoList, "Edit Chord Queue");
             ceDlg.ChordPadList = GenerateCPList();
             if (ceDlg.ShowDialog() == true)
@@ -3016,6 +3022,7 @@ namespace MIDIKeyboard
                 {
                     ChordPadMgr1.AddChordPad(cp.Notes, cp);
                 }
+                SetChordPadDefaults();
                 ConvertTempToUndo();
                 bolFileSaved = false;
                 UpdateWindowTitle();

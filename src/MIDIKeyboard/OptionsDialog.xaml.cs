@@ -22,9 +22,9 @@ namespace MIDIKeyboard
         /// </summary>
         public event EventHandler<NoteRequestArgs> RequestNote;
         /// <summary>
-        /// Index 0 is "- Off -", and index n (n ≥ 1) names MIDI note n - 1. So a combo box
-        /// SelectedIndex, the stored CtrlNote* value and the note passed to SetCtrlNote all share
-        /// this scale.
+        /// Index 0 is "- Off -", and index n (n ≥ 1) names MIDI note n - 1. A combo box
+        /// SelectedIndex and the note passed to SetCtrlNote share this scale; the stored CtrlNote*
+        /// value is the MIDI note itself, -1 for Off, through the NoteToOffBased converter.
         /// </summary>
         private List<string> Notes = new List<string>();
         /// <summary>

@@ -428,6 +428,8 @@ namespace PianoUserControl
                 PianoKeys[i].Foreground = Brushes.Gray;
                 PianoKeys[i].SelectedBrush = Brushes.DarkGray;
                 PianoKeys[i].Note1 = LowestNote + i;
+                PianoKeys[i].Octave = Octave;
+                PianoKeys[i].Transpose = Transpose;
                 PianoKeys[i].FontSize = 12;
                 PianoKeys[i].MouseEnter += PianoKey_MouseEnter;
                 PianoKeys[i].MouseLeave += PianoKey_MouseLeave;
@@ -562,10 +564,10 @@ namespace PianoUserControl
                 tbc.StartNoteTimer(); 
                 return;
             }
-            tbc.IsMouseTriggered = false;
             // Leaving an activated key ends the drag-play started by MouseDown.
             if (tbc.StateOld == BellState.Activated) bolNoteIsTriggered = false;
             tbc.State = BellState.Normal;
+            tbc.IsMouseTriggered = false;
         }
 
         private void PianoKey_MouseMove(object sender, MouseEventArgs e)

@@ -264,7 +264,7 @@ namespace UserControls
                 return color1;
 
             ColorHelper.ColorHelp.RGB2HSL(color1, out double h, out double s, out double l);
-            return ColorHelper.ColorHelp.HSL2RGB(h * 360.0, s, l * (1.0 + (lightnessAdd / 100.0)));
+            return ColorHelper.ColorHelp.HSL2RGB(h * 360.0, s, Math.Min(1.0, l * (1.0 + (lightnessAdd / 100.0))));
         }
 
         public void AdjustAllColors()
@@ -338,6 +338,11 @@ namespace UserControls
         {
             if (IgnoreResizeEvent)
                 return;
+
+            // Keeps the setup's size in step, so re-applying the setup does not undo a resize.
+            var cpd1 = sender as ChordPadControl;
+            cpd1.ChordPadSetup.Width = e.NewSize.Width;
+            cpd1.ChordPadSetup.Height = e.NewSize.Height;
         }
 
         /// <summary>
@@ -715,7 +720,7 @@ namespace UserControls
                 newPad = RandowNum.Next(ChordPads.Count);
                 if (ChordPads[newPad].ChordNotes.Count > 0 || ChordPads[newPad].ChordPadSetup.SendCC)
                 {
-                    if (!ChordPads[newPad].IgnoreQueue)
+                    if (!ChordPads[newPad].ChordPadSetup.IgnoreQueue)
                     {
                         if (!((newPad == LastActivatedCP) && AltRandomMode))
                         {
@@ -1397,7 +1402,8 @@ namespace UserControls
         /// </summary>
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (!MultiSelectEnabled && !MoveResizeModeEnabled)
+            // A pad's MouseDown bubbles up to the grid; only a click on the grid itself starts one.
+            if ((!MultiSelectEnabled && !MoveResizeModeEnabled) || e.OriginalSource != theGrid)
                 return;
 
             SelectionMouseDown = true;
