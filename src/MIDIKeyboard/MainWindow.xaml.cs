@@ -2054,10 +2054,10 @@ namespace MIDIKeyboard
             this.Topmost = false;
 
             var opt1 = new OptionsDialog();
-            // The dialog edits a clone. Cancelling leaves PrgSet untouched, and OK replaces it as
-            // a whole before everything is reapplied.
             // The port combo is filled first, so the PrgSet setter can select MIDIOutName2 in it.
             opt1.OutPortsDropdown2.ItemsSource = OutPortsDropdown.Items;
+            // The dialog edits a clone. Cancelling leaves PrgSet untouched, and OK replaces it as
+            // a whole before everything is reapplied.
             opt1.PrgSet = (ProgramSettings)PrgSet.Clone();
             opt1.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             opt1.Owner = this;
