@@ -1580,6 +1580,9 @@ namespace MIDIKeyboard
             ChordPadMgr1.AdjustAllColors();
 
             Piano1.KeyCount = PrgSet.PianoKeyCount;
+            // The rebuilt keys have lost their marks; in edit mode the selected pad's chord goes back on.
+            if (bolChordEditMode && (iSelectedChordPad != -1) && (iSelectedChordPad < ChordPadMgr1.ChordPads.Count))
+                Piano1.SelectedNotes = ChordPadMgr1.ChordPads[iSelectedChordPad].ChordNotes;
 
             Piano1.Expo = PrgSet.KeyExpo;
             Piano1.Offset = PrgSet.KeyOffset;
@@ -1847,6 +1850,7 @@ namespace MIDIKeyboard
             if (ChordPadMgr1.LastActivatedCP != -1)
                 if (ChordPadMgr1.LastActivatedCP < ChordPadMgr1.ChordPads.Count)
                     ChordPadMgr1.ChordPads[ChordPadMgr1.LastActivatedCP].Selected = true;
+            ChordPadMgr1.InvokeSelectionChange();
 
             for (var i = 0; i < ChordPadMgr1.ChordPads.Count; ++i)
                 if (ChordPadMgr1.ChordPads[i].Selected)
@@ -1976,6 +1980,8 @@ namespace MIDIKeyboard
                         iSelectedChordPad = -1;
                         iSelectedChordPadOld = -1;
                     }
+                    else if (i < iSelectedChordPad)
+                        iSelectedChordPad--;
 
                     ChordPadMgr1.RemoveChordPad(i);
                 }

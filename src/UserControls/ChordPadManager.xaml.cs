@@ -310,6 +310,14 @@ namespace UserControls
                 TriggerUp();
             }
 
+            // A pad that still sounds (endless duration, toggled) is released here, while its
+            // StateChange handler can still send the note-offs.
+            if (ChordPads[Index].State == ChordPadControl.BellState.Activated)
+            {
+                ChordPads[Index].ChordPadSetup.IsToggled = false;
+                ChordPads[Index].State = ChordPadControl.BellState.Normal;
+            }
+
             ChordPads[Index].MouseEnter -= ChordPad_MouseEnter;
             ChordPads[Index].MouseLeave -= ChordPad_MouseLeave;
             ChordPads[Index].StateChange -= ChordPad_StateChange;
