@@ -53,7 +53,7 @@ namespace MIDIKeyboard
             {
                 // Only the top folder is listed; "song.midikeys.xml" is returned as "song".
                 if (fi.ToString().ToLower().Contains(FILE_EXT))
-                    files.Add(Path.GetFileName(fi.ToString().Replace(FILE_EXT, "")));
+                    files.Add(Path.GetFileName(fi.ToString().Replace(FILE_EXT, "", StringComparison.OrdinalIgnoreCase)));
             }
             return files;
         }
@@ -63,7 +63,10 @@ namespace MIDIKeyboard
             if (!Directory.Exists(UserFolderPath))
                 Directory.CreateDirectory(UserFolderPath);
         }
-        public void SaveFile(string FileName)
+        /// <summary>
+        /// Returns false when nothing was written.
+        /// </summary>
+        public bool SaveFile(string FileName)
 		{
 			XmlWriter writer;
 			XmlWriterSettings settings = new XmlWriterSettings();
@@ -82,8 +85,8 @@ namespace MIDIKeyboard
 					catch (Exception exc)
 					{
 						System.Console.WriteLine(exc.Message);
-						// Save failures are only logged to the console, and nothing is written.
-						return;
+						// Save failures are logged to the console, and nothing is written.
+						return false;
 					}
 				}
 				FileName = (p + "\\" + FileHelper.DEFAULT_FILE + FILE_EXT);
@@ -96,7 +99,7 @@ namespace MIDIKeyboard
 			catch (IOException exc)
 			{
 				System.Console.WriteLine(exc.Message);
-				return;
+				return false;
 			}
 
 			//	Create Xml file with serialized data
@@ -122,6 +125,7 @@ namespace MIDIKeyboard
 			writer.WriteEndElement();
 			writer.WriteEndDocument();
 			writer.Close();
+			return true;
 		}
 
 		public bool LoadFile(string FileName)
@@ -162,29 +166,39 @@ namespace MIDIKeyboard
 			}
 			// Unknown elements are skipped; a part missing from the file leaves its property
 			// unchanged.
-			foreach (XmlNode childNode in xmlDoc.DocumentElement.ChildNodes)
+			try
 			{
-				//	load program settings
-				StringReader sr = new StringReader(childNode.OuterXml);
-				switch(childNode.Name)
-                {
-					case "ProgramSettings":
-                        {
-							object o;
-							XmlSerializer serializer1 = new XmlSerializer(typeof(ProgramSettings));
-							o = serializer1.Deserialize(sr);
-							ProgramSet = (ProgramSettings)o;
-							break;
-						}
-					case "ArrayOfChordPadSettings":
-                        {
-							object o;
-							XmlSerializer serializer1 = new XmlSerializer(typeof(List<ChordPadSettings>));
-							o = serializer1.Deserialize(sr);
-							ChordPadSets = (List<ChordPadSettings>)o;
-							break;
-						}
-                }
+				foreach (XmlNode childNode in xmlDoc.DocumentElement.ChildNodes)
+				{
+					//	load program settings
+					StringReader sr = new StringReader(childNode.OuterXml);
+					switch(childNode.Name)
+                    {
+						case "ProgramSettings":
+                            {
+								object o;
+								XmlSerializer serializer1 = new XmlSerializer(typeof(ProgramSettings));
+								o = serializer1.Deserialize(sr);
+								ProgramSet = (ProgramSettings)o;
+								break;
+							}
+						case "ArrayOfChordPadSettings":
+                            {
+								object o;
+								XmlSerializer serializer1 = new XmlSerializer(typeof(List<ChordPadSettings>));
+								o = serializer1.Deserialize(sr);
+								ChordPadSets = (List<ChordPadSettings>)o;
+								break;
+							}
+                    }
+				}
+			}
+			catch (InvalidOperationException exc)
+			{
+				// A value that cannot be read, e.g. text in a number field, fails the load like a
+				// damaged file.
+				System.Console.WriteLine("Error: {0}", exc.Message);
+				return false;
 			}
 			// Also true when the file held neither part.
 			return true;

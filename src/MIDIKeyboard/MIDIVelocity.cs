@@ -39,16 +39,17 @@ namespace MIDIKeyboard
         public void TriggerOnCC() {
             VelocityEventArgs args = new VelocityEventArgs();
             double iTemp;
-            // The rise window grows with the skipped ticks: with MaxRange 36 and timerSkip 1, Diff
-            // is measured over two 5 ms ticks against a range of 72.
-            double iRange = MaxRange * (timerSkip + 1);
+            // The rise window grows with the skipped ticks: with MaxRange 36 and timerSkip 2, Diff
+            // is measured over two 5 ms ticks against a range of 72. timerSkip 0 and 1 both
+            // measure over one tick.
+            double iRange = MaxRange * Math.Max(timerSkip, 1);
 
             if (CCValue > Threshold) {
                 if (!IsTriggered) {
                     DiffOld = Diff;
                     Diff = CCValue - CCValueOld;
                     // The reference value is taken only at the start of a skip cycle, so Diff
-                    // spans timerSkip + 1 ticks.
+                    // spans timerSkip ticks (one tick when timerSkip is 0).
                     if (timerSkip == 0 || SkipCount == 0) {
                         CCValueOld = CCValue;
                     }

@@ -350,9 +350,10 @@ namespace MIDIKeyboard
 
         /// <summary>
         /// Pushes a snapshot of all pads, the selection and the piano notes onto the given stack.
-        /// Only the newest UNDO_STEPS entries are kept, and the oldest is dropped first.
+        /// Only the newest UNDO_STEPS entries are kept, and the oldest is dropped first. A new edit
+        /// on the undo stack empties the redo stack; RestoreRedo passes clearRedo false.
         /// </summary>
-        private void StoreUndo(ref List<UndoData> ud1, string UndoName)
+        private void StoreUndo(ref List<UndoData> ud1, string UndoName, bool clearRedo = true)
         {
             ud1.Add(new UndoData());
             var cpci = ud1.Count - 1;
@@ -374,6 +375,9 @@ namespace MIDIKeyboard
 
             while (ud1.Count > UNDO_STEPS)
                 ud1.RemoveAt(0);
+
+            if (clearRedo && ud1 == UndoList)
+                RedoList.Clear();
 
             PrepareUndoMenu();
         }
@@ -399,7 +403,7 @@ namespace MIDIKeyboard
             if (cp < 0)
                 return;
 
-            StoreUndo(ref UndoList, RedoList[cp].UndoName);
+            StoreUndo(ref UndoList, RedoList[cp].UndoName, false);
 
             RestoreUD(ref RedoList);
         }
@@ -415,9 +419,9 @@ namespace MIDIKeyboard
 
 
         /// <summary>
-        /// Rebuilds all pads from the newest entry of the given stack and then pops it. Edit and
-        /// move modes are switched off while the pads are replaced, so their checked handlers do
-        /// not act on half-built pads, and are restored afterwards.
+        /// Rebuilds all pads from the newest entry of the given stack, pops it and marks the layout
+        /// unsaved. Edit and move modes are switched off while the pads are replaced, so their
+        /// checked handlers do not act on half-built pads, and are restored afterwards.
         /// </summary>
         private void RestoreUD(ref List<UndoData> ud1)
         {
@@ -458,6 +462,8 @@ namespace MIDIKeyboard
             ud1.RemoveAt(cp);
 
             PrepareUndoMenu();
+            bolFileSaved = false;
+            UpdateWindowTitle();
 
             chkEditMode.IsChecked = bolEditMode;
             chkPositionMode.IsChecked = bolPosMode;
@@ -800,40 +806,44 @@ namespace MIDIKeyboard
 
             // Breath actions
 
-            if ((ChordPadMgr1.LastActivatedCP > -1) && (ChordPadMgr1.LastActivatedCP < ChordPadMgr1.ChordPads.Count) && (ChordPadMgr1.ChordPads.Count > 0))
+            // The pads are added and removed on the UI thread, so they are read there too.
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
             {
-                // Only the last activated pad reacts to breath and mouse CC, and only while it is
-                // in the Activated state. The bounds check guards against a stale index left
-                // behind after pads were removed.
-                var cpd1 = ChordPadMgr1.ChordPads[ChordPadMgr1.LastActivatedCP];
-
-                if (cpd1.SendCC && (cpd1.State == ChordPadControl.BellState.Activated))
-
+                if ((ChordPadMgr1.LastActivatedCP > -1) && (ChordPadMgr1.LastActivatedCP < ChordPadMgr1.ChordPads.Count) && (ChordPadMgr1.ChordPads.Count > 0))
                 {
-                    if (cpd1.ChordPadSetup.CCBreathMode) // Breath-Mode
-                    {
-                        // Breath mode turns the incoming controller value into this pad's own
-                        // controller through its expo curve and lo/hi limits, and sends it on the
-                        // incoming channel.
-                        int cc_val = (int)(127d * CalcExpo(cpd1.ChordPadSetup.CCExpo, cpd1.ChordPadSetup.CCLoVal, cpd1.ChordPadSetup.CCHiVal, e.Val2));
+                    // Only the last activated pad reacts to breath and mouse CC, and only while it is
+                    // in the Activated state. The bounds check guards against a stale index left
+                    // behind after pads were removed.
+                    var cpd1 = ChordPadMgr1.ChordPads[ChordPadMgr1.LastActivatedCP];
 
-                        Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action<int>)((ix) =>
+                    if (cpd1.SendCC && (cpd1.State == ChordPadControl.BellState.Activated))
+
+                    {
+                        if (cpd1.ChordPadSetup.CCBreathMode) // Breath-Mode
                         {
-                            cpd1.UpdateCCDisplay(ix);
-                        }), cc_val);
+                            // Breath mode turns the incoming controller value into this pad's own
+                            // controller through its expo curve and lo/hi limits, and sends it on the
+                            // incoming channel.
+                            int cc_val = (int)(127d * CalcExpo(cpd1.ChordPadSetup.CCExpo, cpd1.ChordPadSetup.CCLoVal, cpd1.ChordPadSetup.CCHiVal, e.Val2));
 
-                        MOut1.SendCC(e.Ch, cpd1.ChordPadSetup.CCNum, cc_val);
+                            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action<int>)((ix) =>
+                            {
+                                cpd1.UpdateCCDisplay(ix);
+                            }), cc_val);
 
-                    }
+                            MOut1.SendCC(e.Ch, cpd1.ChordPadSetup.CCNum, cc_val);
 
-                    if (cpd1.ChordPadSetup.CCMouseMode) // Mouse-Mode
-                    {
-                        var cc_val = e.Val2;
+                        }
 
-                        MOut1.SendCC(e.Ch, cpd1.ChordPadSetup.CCNum, cc_val);
+                        if (cpd1.ChordPadSetup.CCMouseMode) // Mouse-Mode
+                        {
+                            var cc_val = e.Val2;
+
+                            MOut1.SendCC(e.Ch, cpd1.ChordPadSetup.CCNum, cc_val);
+                        }
                     }
                 }
-            }
+            }));
         }
 
         /// <summary>
@@ -1446,8 +1456,7 @@ namespace MIDIKeyboard
 
             f1.ChordPadSets = chord_list;
 
-            f1.SaveFile(filename);
-            bolFileSaved = true;
+            bolFileSaved = f1.SaveFile(filename);
 
             AddToFileHistoryList(filename);
             CurrentFileName = filename;

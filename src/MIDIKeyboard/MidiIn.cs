@@ -52,7 +52,8 @@ namespace MIDIKeyboard
 
             // Resets every tick, so the count always covers one 500 ms window. While muted, notes
             // are dropped before being counted, so the next window reads zero and input resumes.
-            iNoteCount = 0;
+            // The notes are counted on the MIDI input thread, hence the interlocked calls.
+            System.Threading.Interlocked.Exchange(ref iNoteCount, 0);
         }
 
         private void FillDevList() {
@@ -80,7 +81,7 @@ namespace MIDIKeyboard
             // pitch bends are never muted.
             if (MIDIInStopped) { return; }
 
-            iNoteCount++;
+            System.Threading.Interlocked.Increment(ref iNoteCount);
             if (NoteOn != null) {
                 NoteOn(this, new MIDIEventArgs((int)msg.Channel, (int)msg.Pitch, msg.Velocity));
             }
@@ -89,7 +90,7 @@ namespace MIDIKeyboard
         void MidiIn_NoteOff(NoteOffMessage msg) {
             if (MIDIInStopped) { return; }
 
-            iNoteCount++;
+            System.Threading.Interlocked.Increment(ref iNoteCount);
             if (NoteOff != null) {
                 NoteOff(this, new MIDIEventArgs((int)msg.Channel, (int)msg.Pitch, msg.Velocity));
             }

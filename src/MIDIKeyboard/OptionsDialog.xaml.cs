@@ -68,6 +68,7 @@ namespace MIDIKeyboard
             noteInTimer.Interval = TimeSpan.FromMilliseconds(25);
             noteInTimer.Tick += NoteInTimer_Tick;
             noteInTimer.Start();
+            Closed += (sender, e) => noteInTimer.Stop();
         }
 
         /// <summary>
@@ -131,6 +132,8 @@ namespace MIDIKeyboard
                     PrgSet.KeepWinSize = newPrgset.KeepWinSize;
                     PrgSet.ResizeToSameSize = newPrgset.ResizeToSameSize;
                     PrgSet.ChordPadPlacing = newPrgset.ChordPadPlacing;
+                    // The placing radio buttons have no binding; the setter checks the right one.
+                    PrgSet = PrgSet;
                     break;
 
                 case 2: //Controllers
@@ -161,6 +164,9 @@ namespace MIDIKeyboard
 
                     PrgSet.AutoPianoKeyCount = newPrgset.AutoPianoKeyCount;
                     PrgSet.PianoKeyCount = newPrgset.PianoKeyCount;
+                    PrgSet.PianoKeyCountFixedVal = newPrgset.PianoKeyCountFixedVal;
+                    // The octave slider has no binding; it is set the way Window_Loaded sets it.
+                    sldOctaves.Value = Math.Round(PrgSet.PianoKeyCount / 12d);
 
                     break;
 

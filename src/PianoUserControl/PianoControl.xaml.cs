@@ -213,6 +213,8 @@ namespace PianoUserControl
         public PianoControl()
         {
             InitializeComponent();
+            // VelocityFixed starts true without its callback running, so the fixed value is set here.
+            Velocity = VelocityDefault;
         }
 
         public int NoteDuration
@@ -396,11 +398,11 @@ namespace PianoUserControl
             // Adds a white key and, except after E and B (iPos 2 and 6 in the 7-step white cycle),
             // a black key, giving C, C#, D, D#, E, F ... order so that PianoKeys index equals
             // semitone offset.
-            for (int i = 0; i < KeyCount; i++)
+            for (int i = 0; i < KeyCount && PianoKeys.Count < KeyCount; i++)
             {
                 AddBell(i*bellWidth, bellWidth, this.Grid1.ActualHeight,false);
                 // Stops as soon as KeyCount keys exist, which can end on a white key before its
-                // following black key is added.
+                // following black key is added, or on a black key.
                 if (PianoKeys.Count == KeyCount) break;
                 switch (iPos)
                 {
@@ -419,10 +421,11 @@ namespace PianoUserControl
             // on Tag being the list index.
             for (int i = 0; i < PianoKeys.Count; i++)
             {
-                // Labels are hidden once a white key is narrower than MIN_TEXT_VIS_BELLSIZE;
-                // SetNotenamesVisibility applies the same width test on resize.
+                // Labels are hidden once a white key is narrower than MIN_TEXT_VIS_BELLSIZE or
+                // names are off; SetNotenamesVisibility applies the same tests on resize.
                 if (bellWidth < MIN_TEXT_VIS_BELLSIZE) PianoKeys[i].TextVisibility = Visibility.Hidden;
-                else PianoKeys[i].TextVisibility = Visibility.Visible;
+                else if (NoteNamesVisible) PianoKeys[i].TextVisibility = Visibility.Visible;
+                else PianoKeys[i].TextVisibility = Visibility.Hidden;
                 PianoKeys[i].CornerRadius = new CornerRadius(0, 0, 5, 5);
                 PianoKeys[i].BorderBrush = Brushes.Black;
                 PianoKeys[i].Foreground = Brushes.Gray;
@@ -439,11 +442,13 @@ namespace PianoUserControl
                 PianoKeys[i].MouseUp += PianoKey_MouseUp;
                 PianoKeys[i].Tag = i;
                 PianoKeys[i].NoteDuration = NoteDuration;
+                PianoKeys[i].NoteDurationEnabled = NoteDurationEnabled;
             }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ClearPiano();
             GeneratePiano();
         }
 
@@ -583,12 +588,13 @@ namespace PianoUserControl
             // 127 - 22 = 105 before scaling.
             if (Expo + 1 > 1) vel = (int)(127 - (Math.Pow((YPos / PanelH), Expo + 1) * 127));
             else vel = (int)(Math.Pow((PanelH - YPos) / PanelH, -(Expo - 1)) * 127);
+            // A pointer below the key gives a negative raw value, which counts as the softest.
+            if (vel < 0) vel = 0;
             // Rescales 0..127 into Offset..MaxVelocity and adds 1. With the defaults Offset 0 and
             // MaxVelocity 127, a raw 105 gives 106 and a raw 127 gives 128, which the clamp below
             // cuts to 127.
             vel = (int)((vel / 127d) * (127 - Offset - (127 - MaxVelocity)) + Offset)  + 1;
-            // Abs folds a negative result, e.g. from a click outside the key height, back to
-            // positive, so the following lower clamp only matters as a guard.
+            // The raw value is not negative here, so Abs and the lower clamp only matter as guards.
             vel = Math.Abs(vel);
             if (vel < 0) vel = 0;
             if (vel > 127) vel = 127;

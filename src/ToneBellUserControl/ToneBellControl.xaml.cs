@@ -244,8 +244,8 @@ namespace ToneBellUserControl {
             get { return (int)GetValue( Note1Property ); }
             set { SetValue( Note1Property, value ); }
         }
-        static readonly DependencyProperty Note1Property =
-            DependencyProperty.Register( "Note 1",
+        public static readonly DependencyProperty Note1Property =
+            DependencyProperty.Register( "Note1",
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
@@ -279,8 +279,8 @@ namespace ToneBellUserControl {
             get { return (int)GetValue( Note2Property ); }
             set { SetValue( Note2Property, value ); }
         }
-        static readonly DependencyProperty Note2Property =
-            DependencyProperty.Register( "Note 2",
+        public static readonly DependencyProperty Note2Property =
+            DependencyProperty.Register( "Note2",
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(

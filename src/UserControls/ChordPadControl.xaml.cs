@@ -904,15 +904,18 @@ namespace UserControls
                 velo = (int)(Math.Pow(((PanelH - YPos) / PanelH), -(Expo - 1)) * 127);
             }
 
+            // A Y position below the pad, e.g. when the state changes from code while the mouse
+            // lies below it, gives a negative raw value, which counts as the softest.
+            if (velo < 0) { velo = 0; }
+
             // Rescales the raw 0..127 value into the range Offset..MaxVelocity and then adds 1.
             // With Offset 0 and MaxVelocity 127 the scale factor is 1, so a raw value of 109
             // becomes 110. A raw value of 127 becomes 128, which the clamp below brings back to
             // 127.
             velo = (int)(((double)velo / 127) * (127 - Offset - (127 - MaxVelocity)) + Offset) + 1;
 
-            // The absolute value folds any negative result back to positive. A negative result can
-            // come from a Y position outside the pad, for example when the mouse lies below it.
-            // Because of this, the "< 0" check that follows never fires.
+            // The raw value is not negative here, so the absolute value and the "< 0" check that
+            // follows only matter as guards.
             velo = Math.Abs(velo);
 
             if(velo < 0) { velo = 0; }

@@ -321,6 +321,7 @@ namespace UserControls
             ChordPads[Index].MouseEnter -= ChordPad_MouseEnter;
             ChordPads[Index].MouseLeave -= ChordPad_MouseLeave;
             ChordPads[Index].StateChange -= ChordPad_StateChange;
+            ChordPads[Index].NoteTimerEnd -= ChordPad_NoteTimerEnd;
             ChordPads[Index].MouseDown -= ChordPad_MouseDown;
             ChordPads[Index].MouseUp -= ChordPad_MouseUp;
             ChordPads[Index].MouseLeftButtonDown -= ChordPad_MouseLeftButtonDown;

@@ -298,6 +298,7 @@ namespace UserControls
             {
                 ValLine.Visibility = Visibility.Hidden;
             }
+            PaintCurve();
         }
 
         public bool ThresholdIndicatorVisible
@@ -330,6 +331,8 @@ namespace UserControls
             {
                 ThresLine.Visibility = Visibility.Hidden;
             }
+            // PaintCurve puts the line on the canvas only while it is shown.
+            PaintCurve();
         }
 
         public Brush LineBrush
@@ -781,7 +784,8 @@ namespace UserControls
                         MaxVelocity = (int)(TempVal + d);
                         break;
                     case MFunct.Velocity:
-                        Velocity = (int)(TempVal + d);
+                        // Velocity has no coerce callback, so the drag is kept in 0..127 here.
+                        Velocity = Math.Max(0, Math.Min(127, (int)(TempVal + d)));
                         break;
                 }
             }

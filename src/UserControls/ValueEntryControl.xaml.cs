@@ -464,10 +464,12 @@ namespace UserControls
                     break;
 
                 // Escape restores the backed up value and still raises EndValueChange to close the
-                // edit begun on double click.
+                // edit begun on double click. The text is restored too, because hiding the box
+                // commits it through LostKeyboardFocus.
                 case Key.Escape:
                     this.Value = BackupValue;
                     this.CoerceValue(ValueProperty);
+                    ValueText.Text = BackupValue.ToString();
                     SetTextEntryVis(false);
                     this.OnEndValueChange(this.Value);
                     break;

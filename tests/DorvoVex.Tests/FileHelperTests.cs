@@ -58,6 +58,9 @@ namespace DorvoVex.Tests
                 var fh = new FileHelper();
                 Assert.False(fh.LoadFile(path));
                 Assert.Null(fh.ProgramSet);
+
+                File.WriteAllText(path, "<?xml version=\"1.0\"?><MidiKeysFile><ProgramSettings><Transpose>two</Transpose></ProgramSettings></MidiKeysFile>");
+                Assert.False(new FileHelper().LoadFile(path));
             }
             finally { File.Delete(path); }
         }
