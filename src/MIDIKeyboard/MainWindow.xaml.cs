@@ -826,10 +826,7 @@ namespace MIDIKeyboard
                             // incoming channel.
                             int cc_val = (int)(127d * CalcExpo(cpd1.ChordPadSetup.CCExpo, cpd1.ChordPadSetup.CCLoVal, cpd1.ChordPadSetup.CCHiVal, e.Val2));
 
-                            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action<int>)((ix) =>
-                            {
-                                cpd1.UpdateCCDisplay(ix);
-                            }), cc_val);
+                            cpd1.UpdateCCDisplay(cc_val);
 
                             MOut1.SendCC(e.Ch, cpd1.ChordPadSetup.CCNum, cc_val);
 
