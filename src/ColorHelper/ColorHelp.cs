@@ -16,11 +16,11 @@ namespace ColorHelper
             // Position 7 in ColorDataList is used when no entry matches. ColorIDs are not in list
             // order because "Green2" (ID 12) sits at position 6.
             int index = 7;
-            for (int b = 0; b < ColorDataList.Count; b++)
+            for (int i = 0; i < ColorDataList.Count; i++)
             {
-                if (ColorDataList[b].ColorID == color_id)
+                if (ColorDataList[i].ColorID == color_id)
                 {
-                    index = b;
+                    index = i;
                     break;
                 }
             }

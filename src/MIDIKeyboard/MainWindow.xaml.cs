@@ -29,7 +29,7 @@ namespace MIDIKeyboard
         private readonly int SustainCCNum = 64;
         private int Velocity = 100;
         private bool bolStartup = true;
-        private bool ModKeyeldAtStart;
+        private bool ModKeyHeldAtStart;
         public List<object> FileHistoryList { get; set; } = new List<object>();
         private string DefaultWindowTitle = "DorvoVex";
         private string CurrentFileName = "";
@@ -163,7 +163,7 @@ namespace MIDIKeyboard
             UpdateMIDIIn();
 
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
-                ModKeyeldAtStart = true;
+                ModKeyHeldAtStart = true;
 
             for (int i = 0; i < MidiOut.CTRLNames.Length; i++)
                 CCDropdown.Items.Add(string.Format("{0:D3} {1}", i, MidiOut.CTRLNames[i]));
@@ -1372,8 +1372,8 @@ namespace MIDIKeyboard
                     // The piano gets at least 4 octaves, or as many as the pads need from its
                     // lowest note. Example: pads spanning 5 octaves give 60 keys, 2 octaves give
                     // 48.
-                    var min_chord_size = Math.Max(4, ChordPadMgr1.CheckOctaveCount(Piano1.LowestNote)) * 12;
-                    PrgSet.PianoKeyCount = min_chord_size;
+                    var min_key_count = Math.Max(4, ChordPadMgr1.CheckOctaveCount(Piano1.LowestNote)) * 12;
+                    PrgSet.PianoKeyCount = min_key_count;
                 }
             }
             else
@@ -1600,9 +1600,9 @@ namespace MIDIKeyboard
 
             Joy1.JoyIsEnabled = PrgSet.GamePadControl;
 
-            if (ModKeyeldAtStart == true)
+            if (ModKeyHeldAtStart == true)
             {
-                ModKeyeldAtStart = false;
+                ModKeyHeldAtStart = false;
             }
 
 

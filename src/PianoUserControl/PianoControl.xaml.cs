@@ -273,8 +273,8 @@ namespace PianoUserControl
             double[] posFactor = { 0, -1, 0, 1, 0, 0, -1, 0, 0, 0, 1, 0 };
             // Count of white keys: 5 of every 12 keys are black, so 48 keys give 48 - 20 = 28
             // white keys. Key widths derive from this count.
-            int bWcount = (int)(KeyCount - Math.Truncate((double)KeyCount / 12 * 5));
-            double bellWidth = this.Grid1.ActualWidth / bWcount;
+            int whiteKeyCount = (int)(KeyCount - Math.Truncate((double)KeyCount / 12 * 5));
+            double bellWidth = this.Grid1.ActualWidth / whiteKeyCount;
             double bellWidthBlack = bellWidth * BLACK_WIDTH_FACT;
             int iPos = 0;
             // Keys are laid out in pitch-class order from index 0, so index 0 is always treated as
@@ -391,8 +391,8 @@ namespace PianoUserControl
         {
             // Same white-key count as ResizeKeys; the positions here are provisional because
             // ResizeKeys sets the final layout below.
-            int bWcount = (int)(KeyCount - Math.Truncate((double)KeyCount / 12 * 5));
-            double bellWidth =  this.Grid1.ActualWidth  / bWcount  ;
+            int whiteKeyCount = (int)(KeyCount - Math.Truncate((double)KeyCount / 12 * 5));
+            double bellWidth =  this.Grid1.ActualWidth  / whiteKeyCount  ;
             double bellWidthBlack = bellWidth * BLACK_WIDTH_FACT;
             int iPos = 0;
             // Adds a white key and, except after E and B (iPos 2 and 6 in the 7-step white cycle),

@@ -15,7 +15,7 @@ namespace UserControls
 {
     public partial class ChordPadManager : UserControl
     {
-        private Random RandowNum = new Random();
+        private Random RandomNum = new Random();
         private Point NextPos = new Point(0, 0);
         public bool SnapToGridEnabled { get; set; } = true;
         private Point _GridSpacing = new Point(8, 8);
@@ -206,7 +206,7 @@ namespace UserControls
         /// re-places it with AutoPos. Tags are renumbered before AutoPos and the indicators are
         /// refreshed after it, because both rely on index order.
         /// </summary>
-        public void AddChordPad(List<int> ChordNotes, ChordPadSettings chordPadSetup, bool findsAutoPos = false, bool noAutoWarp = false)
+        public void AddChordPad(List<int> ChordNotes, ChordPadSettings chordPadSetup, bool findsAutoPos = false, bool noAutoWrap = false)
         {
             ChordPadControl cpd1 = new ChordPadControl()
             {
@@ -245,7 +245,7 @@ namespace UserControls
             if (findsAutoPos)
             {
 
-                AutoPos(noAutoWarp);
+                AutoPos(noAutoWrap);
             }
             UpdateExpo();
             UpdatePlayIndicators(LastActivatedCP, QueueIndicatorsVisible);
@@ -357,10 +357,10 @@ namespace UserControls
         /// <summary>
         /// Positions the most recently added pad according to ChordPadPlacing. With a single pad,
         /// or with no selection in the Sel* modes, the pad goes to 0,0 and the canvas height is
-        /// left unchanged. Unless NoRoomWarp is set, a position that would run past the visible
+        /// left unchanged. Unless NoRoomWrap is set, a position that would run past the visible
         /// area wraps to a new row or column.
         /// </summary>
-        public void AutoPos(bool NoRoomWarp = false)
+        public void AutoPos(bool NoRoomWrap = false)
         {
             List<int> CPSel = GetSelectedCP();
             switch (ChordPadPlacing)
@@ -379,7 +379,7 @@ namespace UserControls
                             return;
                         }
 
-                        if (!NoRoomWarp)
+                        if (!NoRoomWrap)
                         {
                             if (NextPos.X + ChordPads[ChordPads.Count - 1].ActualWidth + ChordPads[ChordPads.Count - 1].Margin.Left + ChordPads[ChordPads.Count - 1].Margin.Right + Scroll1.Margin.Left + Scroll1.Margin.Right > Scroll1.ActualWidth)
                             {
@@ -410,7 +410,7 @@ namespace UserControls
                             return;
                         }
 
-                        if (!NoRoomWarp)
+                        if (!NoRoomWrap)
                         {
                             if (NextPos.X + ChordPads[CPSel[CPSel.Count - 1]].ActualWidth + ChordPads[CPSel[CPSel.Count - 1]].Margin.Left + ChordPads[CPSel[CPSel.Count - 1]].Margin.Right + Scroll1.Margin.Left + Scroll1.Margin.Right > Scroll1.ActualWidth)
                             {
@@ -435,7 +435,7 @@ namespace UserControls
                             return;
                         }
 
-                        if (!NoRoomWarp)
+                        if (!NoRoomWrap)
                         { 
                             if (NextPos.Y + ChordPads[CPSel[CPSel.Count - 1]].ActualHeight + ChordPads[CPSel[CPSel.Count - 1]].Margin.Top + ChordPads[CPSel[CPSel.Count - 1]].Margin.Bottom + Scroll1.Margin.Top + Scroll1.Margin.Bottom > Scroll1.ActualHeight)
                             {
@@ -723,10 +723,10 @@ namespace UserControls
             if (ChordPads.Count == 0)
                 return;
 
-            int newPad = RandowNum.Next(ChordPads.Count);
+            int newPad = RandomNum.Next(ChordPads.Count);
             for (int i = 0; i < 1023; i++)
             {
-                newPad = RandowNum.Next(ChordPads.Count);
+                newPad = RandomNum.Next(ChordPads.Count);
                 if (ChordPads[newPad].ChordNotes.Count > 0 || ChordPads[newPad].ChordPadSetup.SendCC)
                 {
                     if (!ChordPads[newPad].ChordPadSetup.IgnoreQueue)
@@ -1482,8 +1482,8 @@ namespace UserControls
             bool someSelected = true;
             double minxpos = double.MaxValue;
             double minypos = double.MaxValue;
-            double minWidth = double.MaxValue;
-            double minHeight = double.MaxValue;
+            double minScaledXpos = double.MaxValue;
+            double minScaledYpos = double.MaxValue;
             int sels = 0;
 
 
@@ -1514,28 +1514,27 @@ namespace UserControls
             {
                 if (ChordPads[i].Selected || !someSelected)
                 {
-                    double str1 = Canvas.GetLeft(ChordPads[i]);
-                    double str2 = Canvas.GetTop(ChordPads[i]);
-                    if (str1 <= minxpos)
+                    double left = Canvas.GetLeft(ChordPads[i]);
+                    double top = Canvas.GetTop(ChordPads[i]);
+                    if (left <= minxpos)
                     {
                         minxpos = Canvas.GetLeft(ChordPads[i]);
                     }
 
-                    if (str2 <= minypos)
+                    if (top <= minypos)
                     {
                         minypos = Canvas.GetTop(ChordPads[i]);
                     }
 
-                    // minWidth and minHeight hold the smallest scaled positions, not sizes. They
-                    // feed the anchor offset below.
-                    if (str1 * fact <= minWidth)
+                    // The smallest scaled positions feed the anchor offset below.
+                    if (left * fact <= minScaledXpos)
                     {
-                        minWidth = str1 * fact;
+                        minScaledXpos = left * fact;
                     }
 
-                    if (str2 * fact <= minHeight)
+                    if (top * fact <= minScaledYpos)
                     {
-                        minHeight = str2 * fact;
+                        minScaledYpos = top * fact;
                     }
                 }
             }
@@ -1548,8 +1547,8 @@ namespace UserControls
                     // The offset keeps the top-left-most affected pad in place. With minimum left
                     // 40 and fact 2, that pad goes to 40*2 - (80 - 40) = 40, and every other pad's
                     // distance from it doubles.
-                    Canvas.SetLeft(ChordPads[i], Canvas.GetLeft(ChordPads[i]) * fact - (minWidth - minxpos));
-                    Canvas.SetTop(ChordPads[i], Canvas.GetTop(ChordPads[i]) * fact - (minHeight - minypos));
+                    Canvas.SetLeft(ChordPads[i], Canvas.GetLeft(ChordPads[i]) * fact - (minScaledXpos - minxpos));
+                    Canvas.SetTop(ChordPads[i], Canvas.GetTop(ChordPads[i]) * fact - (minScaledYpos - minypos));
                 }
             }
         }

@@ -46,7 +46,7 @@ namespace UserControls
         /// <summary>
         /// Hold time in milliseconds before the readout starts to fade.
         /// </summary>
-        private const int TIMER_INTERVAL1 = 1200;
+        private const int TIMER_HOLDINTERVAL = 1200;
         /// <summary>
         /// Tick period in milliseconds during the fade.
         /// </summary>
@@ -414,7 +414,7 @@ namespace UserControls
                 InfoText.Visibility = Visibility.Visible;
                 // The timer is stopped with the hold interval restored, so a fade that was in
                 // progress cannot continue after this mode is switched back off.
-                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_INTERVAL1);
+                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_HOLDINTERVAL);
                 InfoTimer.IsEnabled = false;
             }
             else
@@ -519,7 +519,7 @@ namespace UserControls
             this.DataContext = this;
 
             InfoTimer.Tick += new EventHandler(InfoTimer_Tick);
-            InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_INTERVAL1);
+            InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_HOLDINTERVAL);
         }
         #endregion
 
@@ -566,7 +566,7 @@ namespace UserControls
             if (InfoTimer.IsEnabled)
             {
                 InfoText.Opacity = 1;
-                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_INTERVAL1);
+                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_HOLDINTERVAL);
                 InfoTimer.IsEnabled = false;
             }
             InfoTimer.Start();
@@ -596,7 +596,7 @@ namespace UserControls
                 // with the long hold.
                 InfoText.Visibility = Visibility.Hidden;
                 InfoText.Opacity = 1;
-                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_INTERVAL1);
+                InfoTimer.Interval = TimeSpan.FromMilliseconds(TIMER_HOLDINTERVAL);
                 InfoTimer.IsEnabled = false;
             }
         }

@@ -268,7 +268,7 @@ namespace UserControls
         /// <summary>
         /// Drives auto-repeat while a +/- button is held; its interval shrinks on every tick.
         /// </summary>
-        private DispatcherTimer Timer1 = new DispatcherTimer(DispatcherPriority.Loaded);
+        private DispatcherTimer RepeatTimer = new DispatcherTimer(DispatcherPriority.Loaded);
 
         /// <summary>
         /// Delays EndValueChange by 500 ms after a button release or wheel step, so rapid clicks or
@@ -302,8 +302,8 @@ namespace UserControls
         {
             InitializeComponent();
 
-            Timer1.Interval = TimeSpan.FromMilliseconds( INTERVAL1 );
-            Timer1.Tick += Timer1_Tick;
+            RepeatTimer.Interval = TimeSpan.FromMilliseconds( INTERVAL1 );
+            RepeatTimer.Tick += RepeatTimer_Tick;
 
             EndEditTimer.Tick += EndEditTimer_Tick;
             EndEditTimer.Interval = TimeSpan.FromMilliseconds(500);
@@ -320,7 +320,7 @@ namespace UserControls
         /// Each tick applies the step chosen on button press; the interval set here is the one
         /// computed on the previous tick, so the shrink lags one tick.
         /// </summary>
-        private void Timer1_Tick(object sender, EventArgs e)
+        private void RepeatTimer_Tick(object sender, EventArgs e)
         {
             Value = Value + dTempChangeVal;
             CoerceValue(ValueProperty);
@@ -331,7 +331,7 @@ namespace UserControls
                 bolFirstInterval = false;
             }
 
-            Timer1.Interval = TimeSpan.FromMilliseconds(dCurrentInterval);
+            RepeatTimer.Interval = TimeSpan.FromMilliseconds(dCurrentInterval);
             dCurrentInterval = Math.Max( dCurrentInterval * INTERVAL_FACTOR, SHORTEST_INTERVAL);
         }
 
@@ -417,11 +417,11 @@ namespace UserControls
 
             // Upward movement raises the value: every 8 pixels is one SmallChange, e.g. 20 pixels
             // up rounds to 2.5 → 2 steps.
-            double iste = Math.Round( (this.dStartMouseY - Mouse.GetPosition((IInputElement)this).Y) / MOUSE_STEPSIZE) * this.SmallChange;
+            double dragChange = Math.Round( (this.dStartMouseY - Mouse.GetPosition((IInputElement)this).Y) / MOUSE_STEPSIZE) * this.SmallChange;
 
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if (iste != 0 && this.ValLabelMouseMoved == true)
+                if (dragChange != 0 && this.ValLabelMouseMoved == true)
                 {
                     this.ValLabelMouseMoved = false;
                     this.OnBeginValueChange(this.Value);
@@ -429,7 +429,7 @@ namespace UserControls
 
 
                 if (e.LeftButton == MouseButtonState.Pressed)
-                    this.Value = dStartValue + iste;
+                    this.Value = dStartValue + dragChange;
 
 
                 this.CoerceValue(ValueProperty);
@@ -516,15 +516,15 @@ namespace UserControls
 
                 LastClick = DateTime.Now;
 
-                // One immediate step on press; Timer1 then repeats after the first, longer
+                // One immediate step on press; RepeatTimer then repeats after the first, longer
                 // interval.
                 this.Value = this.Value + dTempChangeVal;
                 this.CoerceValue(ValueProperty);
 
                 bolFirstInterval = true;
                 dCurrentInterval = INTERVAL1;
-                Timer1.Interval = TimeSpan.FromMilliseconds(dCurrentInterval);
-                Timer1.Start();
+                RepeatTimer.Interval = TimeSpan.FromMilliseconds(dCurrentInterval);
+                RepeatTimer.Start();
             }
         }
 
@@ -534,7 +534,7 @@ namespace UserControls
             // the repeat.
             if (e.LeftButton == MouseButtonState.Released || e.RightButton == MouseButtonState.Released)
             {
-                Timer1.Stop();
+                RepeatTimer.Stop();
                 EndEditTimer.Start();
             }
         }
