@@ -34,9 +34,9 @@ namespace ColorHelper
         /// </summary>
         public static void RGB2HSV(Color color1, out double h, out double s, out double v)
         {
-            double r = color1.R / (double)255.0f;
-            double g = color1.G / (double)255.0f;
-            double b = color1.B / (double)255.0f;
+            double r = color1.R / 255.0;
+            double g = color1.G / 255.0;
+            double b = color1.B / 255.0;
             double min = (r < g) ? r : g;
             min = (min < b) ? min : b;
 

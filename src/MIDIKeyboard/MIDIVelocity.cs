@@ -64,7 +64,7 @@ namespace MIDIKeyboard
                         if (Expo + 1 > 1) {
                             // Faster rises give louder notes: with range 72, Diff 36 and Expo 2, 1
                             // - 0.5^3 = 0.875. A Diff at or above the range gives 1.
-                            iTemp = (1 - Math.Pow(Math.Max((double)(iRange - Diff), 0) / iRange, Expo + 1));
+                            iTemp = (1 - Math.Pow(Math.Max(iRange - Diff, 0) / iRange, Expo + 1));
                         } else {
                             iTemp = Math.Pow(Diff / iRange, -(Expo - 1));
                         }

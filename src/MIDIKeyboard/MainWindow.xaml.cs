@@ -1211,7 +1211,7 @@ namespace MIDIKeyboard
         {
             // Octave numbering starts two below the MIDI octave. Example: note 60 gives 60/12-2 =
             // 3, index 0, so "C3". Only the first 12 names, the sharps, are reachable through %12.
-            var octave = (int)Math.Truncate((double)NoteNum / 12f) - 2;
+            var octave = NoteNum / 12 - 2;
             var key_num = NoteNum % 12;
             var str = string.Format("{0}{1}", NoteNames[key_num], octave);
             return str;

@@ -284,7 +284,7 @@ namespace PianoUserControl
                 switch (i % 12)
                 {
                     case 0: case 2: case 4: case 5: case 7: case 9: case 11:
-                      Canvas.SetLeft(this.PianoKeys[i], (double)iPos * bellWidth);
+                      Canvas.SetLeft(this.PianoKeys[i], iPos * bellWidth);
                       PianoKeys[i].Height = this.Grid1.ActualHeight;
                       PianoKeys[i].Width = bellWidth;
                       iPos++;
@@ -293,8 +293,8 @@ namespace PianoUserControl
                         // A black key sits centred on the boundary behind the last placed white
                         // key, then is nudged by posFactor. Its width is bellWidth -
                         // bellWidthBlack, i.e. 75% of a white key.
-                        Canvas.SetLeft(this.PianoKeys[i], ((double)iPos * bellWidth-bellWidth/2) + bellWidthBlack/2
-                           + (bellWidth * BLACK_X_OFFSET_FACT) * (double)posFactor[i % 12]);
+                        Canvas.SetLeft(this.PianoKeys[i], (iPos * bellWidth-bellWidth/2) + bellWidthBlack/2
+                           + (bellWidth * BLACK_X_OFFSET_FACT) * posFactor[i % 12]);
                         // Black keys are 60% as tall as white keys and drawn above them because
                         // AddBell gives them ZIndex 10.
                         PianoKeys[i].Height = this.Grid1.ActualHeight * BLACK_HEIGHT_FACT;
@@ -409,7 +409,7 @@ namespace PianoUserControl
                     case 2:break;
                     case 6:break;
                     default:
-                        AddBell((double)i * bellWidth +bellWidth/2 + bellWidthBlack/2, bellWidth - bellWidthBlack,
+                        AddBell(i * bellWidth +bellWidth/2 + bellWidthBlack/2, bellWidth - bellWidthBlack,
                             this.Grid1.ActualHeight * BLACK_HEIGHT_FACT, true);
                         break;
                 }
@@ -623,7 +623,7 @@ namespace PianoUserControl
         public static string GetNoteName(int NoteNum)
         {
             // Octave numbering puts note 24 in octave 0, so note 60 is "C3".
-            int iOct = (int)Math.Truncate((double)NoteNum / 12) - 2;
+            int iOct = NoteNum / 12 - 2;
             int iPos = NoteNum % 12;
             // Negative note numbers give an empty name; % keeps the sign in C#.
             if (iPos < 0) return "";

@@ -173,7 +173,7 @@ namespace ToneBellUserControl {
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                        (int)0,
+                                        0,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault )
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( OnOctavePropertyChanged ) } );
         /// <summary>
@@ -196,7 +196,7 @@ namespace ToneBellUserControl {
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                        (int)0,
+                                        0,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault )
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( OnTransposePropertyChanged ) } );
         /// <summary>
@@ -219,7 +219,7 @@ namespace ToneBellUserControl {
                                      typeof( Orientation ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                        (Orientation)Orientation.Horizontal,
+                                        Orientation.Horizontal,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault )
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( OnOrientationChanged ) } );
         /// <summary>
@@ -249,7 +249,7 @@ namespace ToneBellUserControl {
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                       (int)0,
+                                       0,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault ) 
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( OnNote1PropertyChanged ), CoerceValueCallback = new CoerceValueCallback( CoerceNote1 ) } );
         private static void OnNote1PropertyChanged( DependencyObject d, DependencyPropertyChangedEventArgs e ) {
@@ -284,7 +284,7 @@ namespace ToneBellUserControl {
                                      typeof( int ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                       (int)0,
+                                       0,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault )
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( OnNote2PropertyChanged ), CoerceValueCallback = new CoerceValueCallback( CoerceNote2 ) } );
         private static void OnNote2PropertyChanged( DependencyObject d, DependencyPropertyChangedEventArgs e ) {
@@ -317,7 +317,7 @@ namespace ToneBellUserControl {
                                      typeof( bool ),
                                      typeof( ToneBellControl ),
                                      new FrameworkPropertyMetadata(
-                                       (bool)false,
+                                       false,
                                         FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault )
                                     { DefaultUpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged, PropertyChangedCallback = new PropertyChangedCallback( DualNotePropertyChanged ) } );
         private static void DualNotePropertyChanged( DependencyObject d, DependencyPropertyChangedEventArgs e ) {
@@ -479,7 +479,7 @@ namespace ToneBellUserControl {
         /// "C".
         /// </summary>
         public static string GetNoteName( int NoteNum) {
-            var oct = (int)Math.Truncate( NoteNum * 1.0 / 12) - 2;
+            var oct = NoteNum / 12 - 2;
             // The C# remainder keeps the sign, so negative numbers give an empty name unless they
             // are multiples of 12; -12 yields "C-3".
             var notenum = NoteNum % 12;

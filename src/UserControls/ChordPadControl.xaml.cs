@@ -801,7 +801,7 @@ namespace UserControls
         /// </summary>
         public static string GetNoteName(int NoteNum)
         {
-            int Octave = (int)Math.Truncate((double)NoteNum / 12) - 2;
+            int Octave = NoteNum / 12 - 2;
             int Note = NoteNum % 12;
 
             if (Note < 0) { return ""; }
@@ -893,7 +893,7 @@ namespace UserControls
 
             if ((Expo + 1) > 1)
             {
-                velo = (int)(127 - (Math.Pow((double)YPos / PanelH, Expo + 1) * 127));
+                velo = (int)(127 - (Math.Pow(YPos / PanelH, Expo + 1) * 127));
             }
             else
             {

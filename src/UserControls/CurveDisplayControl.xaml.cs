@@ -632,7 +632,7 @@ namespace UserControls
                     {
                         // For Expo > 0 the curve rises fast and flattens out. For example, Expo =
                         // 2 and i = 63.5 give 1 - 0.5^3 = 0.875, while i = 0 always gives 0.
-                        ypos = 1 - Math.Pow(((double)127 - (double)i) / 127, Expo + 1);
+                        ypos = 1 - Math.Pow((127d - i) / 127, Expo + 1);
                     }
                     else
                     {

@@ -313,7 +313,7 @@ namespace UserControls
 
         private bool ValueIsValid( double Val)
         {
-                return (Val >= Minimum && Val <= Maximum) ? true : false;
+                return Val >= Minimum && Val <= Maximum;
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace UserControls
 
             this.dStartValue = this.Value;
 
-            this.dStartMouseY = Mouse.GetPosition( (IInputElement) this).Y;
+            this.dStartMouseY = Mouse.GetPosition(this).Y;
 
             this.ValLabel.CaptureMouse();
         }
@@ -417,7 +417,7 @@ namespace UserControls
 
             // Upward movement raises the value: every 8 pixels is one SmallChange, e.g. 20 pixels
             // up rounds to 2.5 → 2 steps.
-            double dragChange = Math.Round( (this.dStartMouseY - Mouse.GetPosition((IInputElement)this).Y) / MOUSE_STEPSIZE) * this.SmallChange;
+            double dragChange = Math.Round( (this.dStartMouseY - Mouse.GetPosition(this).Y) / MOUSE_STEPSIZE) * this.SmallChange;
 
             if (e.LeftButton == MouseButtonState.Pressed)
             {

@@ -66,18 +66,18 @@ namespace MIDIKeyboard.DataStructures
         /// </summary>
         [XmlIgnore]
         public int ChordOffset { get; set; }
-        public int ColorID { get; set; } = (int)7;
-        public double ChordNameFontSize { get; set; } = (double)18d;
+        public int ColorID { get; set; } = 7;
+        public double ChordNameFontSize { get; set; } = 18d;
         public bool ChordNotesVisible { get; set; } = true;
 
         [XmlIgnore]
-        public int ChordVelo { get; set; } = (int)100;
+        public int ChordVelo { get; set; } = 100;
 
         [XmlIgnore]
-        public double ChordExpo { get; set; } = (double)2d;
+        public double ChordExpo { get; set; } = 2d;
 
         [XmlIgnore]
-        public int ChordMaxVelocity { get; set; } = (int)127;
+        public int ChordMaxVelocity { get; set; } = 127;
 
         [XmlIgnore]
         public bool ChordVeloFixed { get; set; } = true;
@@ -100,9 +100,9 @@ namespace MIDIKeyboard.DataStructures
         public bool SendCC { get; set; }
         public int CCNum { get; set; }
 
-        public double CCExpo { get; set; } = (double)1d;
+        public double CCExpo { get; set; } = 1d;
         public int CCLoVal { get; set; }
-        public int CCHiVal { get; set; } = (int)127;
+        public int CCHiVal { get; set; } = 127;
         public bool CCDualValueMode { get; set; }
         public bool CCToggleMode { get; set; }
         public bool CCMouseMode { get; set; }

@@ -164,34 +164,34 @@ namespace MIDIKeyboard.DataStructures
         /// The velocity and expo settings below have no range checks; values outside 0..127 are
         /// stored as given.
         /// </summary>
-        public int KeyVelo { get; set; } = (int)100;
-        public double KeyExpo { get; set; } = (double)1.5d;
-        public int KeyMaxVelocity { get; set; } = (int)127;
+        public int KeyVelo { get; set; } = 100;
+        public double KeyExpo { get; set; } = 1.5d;
+        public int KeyMaxVelocity { get; set; } = 127;
         public bool KeyVeloFixed { get; set; } = true;
 
-        public int ChordVelo { get; set; } = (int)100;
-        public double ChordExpo { get; set; } = (double)2d;
-        public int ChordMaxVelocity { get; set; } = (int)127;
+        public int ChordVelo { get; set; } = 100;
+        public double ChordExpo { get; set; } = 2d;
+        public int ChordMaxVelocity { get; set; } = 127;
         public bool ChordVeloFixed { get; set; } = true;
 
         public bool BreathVeloFixed { get; set; }
 
-        public int BreathVelo { get; set; } = (int)100;
-        public double BreathExpo { get; set; } = (double)2d;
-        public int BreathMaxVelocity { get; set; } = (int)127;
-        public int BreathThreshold { get; set; } = (int)22;
+        public int BreathVelo { get; set; } = 100;
+        public double BreathExpo { get; set; } = 2d;
+        public int BreathMaxVelocity { get; set; } = 127;
+        public int BreathThreshold { get; set; } = 22;
 
 
         public bool KeepWinLocation { get; set; }
         public bool KeepWinSize { get; set; }
         public bool ResizeToSameSize { get; set; }
         public bool ShowInstNumbers { get; set; }
-        public double ChordPadWidth { get; set; } = (double)88d;
-        public double ChordPadHeight { get; set; } = (double)72d;
-        public double ChordNameFontSize { get; set; } = (double)18d;
+        public double ChordPadWidth { get; set; } = 88d;
+        public double ChordPadHeight { get; set; } = 72d;
+        public double ChordNameFontSize { get; set; } = 18d;
         public bool ChordNotesVisible { get; set; } = true;
         public ChordPadPlacing ChordPadPlacing { get; set; } = ChordPadPlacing.SelToRight;
-        public double IndicatorSize { get; set; } = (double)12d;
+        public double IndicatorSize { get; set; } = 12d;
         public bool CCInfoVisible { get; set; } = true;
         public bool CCValVisible { get; set; } = true;
         public bool CCNumVisible { get; set; } = true;
