@@ -15,8 +15,7 @@ namespace MIDIKeyboard
         {
             InitializeComponent();
             // Reads the entry assembly, so it shows the launched executable's version.
-            var VN = string.Format("Version {0}", Assembly.GetEntryAssembly().GetName().Version.ToString());
-            this.txtVersion.Text = VN;
+            this.txtVersion.Text = string.Format("Version {0}", Assembly.GetEntryAssembly().GetName().Version.ToString());
         }
 
         private void BtnOK_Click(object sender, RoutedEventArgs e)

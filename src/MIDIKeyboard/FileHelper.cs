@@ -80,7 +80,7 @@ namespace MIDIKeyboard
 				{
 					try
 					{
-						Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + APPFOLDER);
+						Directory.CreateDirectory(p);
 					}
 					catch (Exception exc)
 					{
@@ -176,18 +176,14 @@ namespace MIDIKeyboard
                     {
 						case "ProgramSettings":
                             {
-								object o;
 								XmlSerializer serializer1 = new XmlSerializer(typeof(ProgramSettings));
-								o = serializer1.Deserialize(sr);
-								ProgramSet = (ProgramSettings)o;
+								ProgramSet = (ProgramSettings)serializer1.Deserialize(sr);
 								break;
 							}
 						case "ArrayOfChordPadSettings":
                             {
-								object o;
 								XmlSerializer serializer1 = new XmlSerializer(typeof(List<ChordPadSettings>));
-								o = serializer1.Deserialize(sr);
-								ChordPadSets = (List<ChordPadSettings>)o;
+								ChordPadSets = (List<ChordPadSettings>)serializer1.Deserialize(sr);
 								break;
 							}
                     }

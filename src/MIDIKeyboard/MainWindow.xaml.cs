@@ -1213,8 +1213,7 @@ namespace MIDIKeyboard
             // 3, index 0, so "C3". Only the first 12 names, the sharps, are reachable through %12.
             var octave = NoteNum / 12 - 2;
             var key_num = NoteNum % 12;
-            var str = string.Format("{0}{1}", NoteNames[key_num], octave);
-            return str;
+            return string.Format("{0}{1}", NoteNames[key_num], octave);
         }
 
         private void OutPortsDropdown_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1449,9 +1448,7 @@ namespace MIDIKeyboard
 
             if (PrgSet.AutoPianoKeyCount)
                 f1.ProgramSet.PianoKeyCount = PrgSet.PianoKeyCountFixedVal;
-            var chord_list = GenerateCPList();
-
-            f1.ChordPadSets = chord_list;
+            f1.ChordPadSets = GenerateCPList();
 
             bolFileSaved = f1.SaveFile(filename);
 
@@ -1521,9 +1518,7 @@ namespace MIDIKeyboard
 
         private void UpdateWindowTitle()
         {
-            var wintitle = "";
-
-            wintitle = (bolFileSaved == false) ? "*" : "";
+            var wintitle = (bolFileSaved == false) ? "*" : "";
 
             if (CurrentFileName.Length > 0)
                 wintitle += Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(CurrentFileName)) + " - ";
@@ -1553,8 +1548,6 @@ namespace MIDIKeyboard
             OutPortsDropdown.SelectedIndex = outNum;
 
             InPortsDropdown.SelectedIndex = inNum;
-
-            instNum = PrgSet.Instrument;
 
             FillInstList(PrgSet.ShowInstNumbers);
 
@@ -1638,7 +1631,7 @@ namespace MIDIKeyboard
             cps.ChordNotesVisible = PrgSet.ChordNotesVisible;
             cps.ChordNameFontSize = PrgSet.ChordNameFontSize;
 
-            ChordPadMgr1.ChordPads[cpNum].ChordPadSetup = cps.Clone() as ChordPadSettings;
+            ChordPadMgr1.ChordPads[cpNum].ChordPadSetup = cps;
             ChordPadMgr1.ChordPads[cpNum].Offset = PrgSet.ChordOffset;
             ChordPadMgr1.ChordPads[cpNum].Expo = PrgSet.ChordExpo;
             ChordPadMgr1.ChordPads[cpNum].MaxVelocity = PrgSet.ChordMaxVelocity;
@@ -1683,11 +1676,9 @@ namespace MIDIKeyboard
         {
             var sel_notes = Piano1.SelectedNotes;
 
-            var cp_det = iSelectedChordPad;
-
             // The last selected pad from the manager decides what is inherited, not
             // iSelectedChordPad.
-            cp_det = ChordPadMgr1.LastSelectedCP;
+            var cp_det = ChordPadMgr1.LastSelectedCP;
 
             ChordPadSettings cp;
 
@@ -1828,7 +1819,6 @@ namespace MIDIKeyboard
 
         private bool? SaveAsDialog()
         {
-            bool? result = false;
             var dlg = new Microsoft.Win32.SaveFileDialog();
             FileHelper.CheckUserFolder();
             dlg.InitialDirectory = FileHelper.UserFolderPath;
@@ -1836,7 +1826,7 @@ namespace MIDIKeyboard
             dlg.DefaultExt = ".midikeys.xml";
             dlg.Filter = "MIDIKeyboard settings (.midikeys.xml)|*.midikeys.xml|XML Files (.xml)|*.xml|All files(*.*)|*.*";
 
-            result = dlg.ShowDialog();
+            var result = dlg.ShowDialog();
 
             if (result == true)
                 SaveFile(dlg.FileName);
@@ -3284,7 +3274,9 @@ namespace MIDIKeyboard
                 var Data = (string[])e.Data.GetData(DataFormats.FileDrop);
 
                 if (SaveFileOnDialog() != true)
-                    return; LoadFile(Data[0]);
+                    return;
+
+                LoadFile(Data[0]);
             }
         }
 

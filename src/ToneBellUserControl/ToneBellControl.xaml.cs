@@ -431,13 +431,13 @@ namespace ToneBellUserControl {
             // Recentred on every relabel, overriding any alignment set by the parent layout.
             this.HorizontalAlignment = HorizontalAlignment.Center;
             if( Note1 != LO_NOTE ) {
-                txtNoteName.Text = string.Format( "{0}", GetNoteName( Note1 + Octave * 12 + Transpose ) );
+                txtNoteName.Text = GetNoteName( Note1 + Octave * 12 + Transpose );
             } else {
                 // Empty slot.
                 txtNoteName.Text = "---";
             }
             if( Note2 != LO_NOTE ) {
-                txtNoteName2.Text = string.Format( "{0}", GetNoteName( Note2 + Octave * 12 + Transpose ));
+                txtNoteName2.Text = GetNoteName( Note2 + Octave * 12 + Transpose );
             } else {
                 txtNoteName2.Text = "---";
             }
