@@ -312,9 +312,9 @@ namespace MIDIKeyboard
             FileHistoryList.Insert(0, mitem);
             (FileHistoryList[FileHistoryList.Count - 1] as MenuItem).IsEnabled = true;
 
-            // A limit of 10 items is 8 files plus the two tail items. The oldest file is dropped
-            // from just above the separator, and its click handler is detached first.
-            while (FileHistoryList.Count > 10)
+            // The oldest file is dropped from just above the separator, and its click handler is
+            // detached first.
+            while (FileHistoryList.Count > FILE_HISTORY_LEN + FILE_HISTORY_MENU_ADD)
             {
                 ((MenuItem)FileHistoryList[(FileHistoryList.Count - 1) - FILE_HISTORY_MENU_ADD]).Click -= FileHistoryMenu_Click;
                 FileHistoryList.RemoveAt((FileHistoryList.Count - 1) - FILE_HISTORY_MENU_ADD);

@@ -324,7 +324,7 @@ namespace UserControls
             set { SetValue(TextBrushProperty, value); }
         }
 
- public double Expo
+        public double Expo
         {
             get { return (double)GetValue(ExpoProperty); }
             set { SetValue(ExpoProperty, value); }
@@ -812,9 +812,8 @@ namespace UserControls
         public bool CCValToggled { get; set; }
 
         /// <summary>
-        /// OneColorOpacityMode is always true in the code shown, so only the plain brush branch
-        /// runs. The other branch casts the brushes to SolidColorBrush and would throw with any
-        /// other brush type.
+        /// OneColorOpacityMode is always true, so only the plain brush branch runs. The other
+        /// branch casts the brushes to SolidColorBrush and would throw with any other brush type.
         /// </summary>
         private void SetBellColor(BellState bs)
         {

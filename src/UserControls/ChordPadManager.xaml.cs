@@ -70,6 +70,9 @@ namespace UserControls
         public int LastActivatedCP
         {
             get { return _LastActivatedCP; }
+            // Any index set here is folded into 0..Count-1 so callers may pass a current index
+            // plus or minus a step. With 5 pads, 7 becomes 2 and -1 becomes 4. With no pads the
+            // value is stored unchanged.
             set
             {
                 _LastActivatedCP = value;
@@ -1228,9 +1231,6 @@ namespace UserControls
              new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault) { DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
         public bool MouseOverTrigger
         {
-            // Read-only guard: any index set here is folded into 0..Count-1 so callers may pass a
-            // current index plus or minus a step. With 5 pads, 7 becomes 2 and -1 becomes 4. With
-            // no pads the value is stored unchanged.
             get { return (bool)GetValue(MouseOverTriggerProperty); }
             set { SetValue(MouseOverTriggerProperty, value); }
         }
