@@ -38,11 +38,11 @@ namespace MIDIKeyboard
 
         public void TriggerOnCC() {
             VelocityEventArgs args = new VelocityEventArgs();
-            double iTemp;
+            double velo;
             // The rise window grows with the skipped ticks: with MaxRange 36 and timerSkip 2, Diff
             // is measured over two 5 ms ticks against a range of 72. timerSkip 0 and 1 both
             // measure over one tick.
-            double iRange = MaxRange * Math.Max(timerSkip, 1);
+            double range = MaxRange * Math.Max(timerSkip, 1);
 
             if (CCValue > Threshold) {
                 if (!IsTriggered) {
@@ -59,30 +59,30 @@ namespace MIDIKeyboard
                         return;
                     }
                     if (VelocityFixed) {
-                        iTemp = DefaultVelocity;
+                        velo = DefaultVelocity;
                     } else {
                         if (Expo + 1 > 1) {
                             // Faster rises give louder notes: with range 72, Diff 36 and Expo 2, 1
                             // - 0.5^3 = 0.875. A Diff at or above the range gives 1.
-                            iTemp = (1 - Math.Pow(Math.Max(iRange - Diff, 0) / iRange, Expo + 1));
+                            velo = (1 - Math.Pow(Math.Max(range - Diff, 0) / range, Expo + 1));
                         } else {
-                            iTemp = Math.Pow(Diff / iRange, -(Expo - 1));
+                            velo = Math.Pow(Diff / range, -(Expo - 1));
                         }
                         // Scales 0..1 onto Offset..MaxVelocity; e.g. Offset 0, MaxVelocity 127
                         // gives 0.875 * 127 ≈ 111.
-                        iTemp = iTemp * (127 - Offset - (127 - MaxVelocity)) + Offset;
-                        iTemp = Math.Abs(iTemp);
+                        velo = velo * (127 - Offset - (127 - MaxVelocity)) + Offset;
+                        velo = Math.Abs(velo);
                     }
                     sw.Restart();
-                    if (iRange - Diff < 0) {
-                        Console.WriteLine("### below 0: {0} --------------------------------------", iRange - Diff);
+                    if (range - Diff < 0) {
+                        Console.WriteLine("### below 0: {0} --------------------------------------", range - Diff);
                     }
                     // Caps the result at the MIDI maximum of 127.
-                    if (iTemp > 127) {
-                        iTemp = 127;
+                    if (velo > 127) {
+                        velo = 127;
                         Console.WriteLine("+++ over 127 -------------");
                     }
-                    OutVal = (int)Math.Round(iTemp);
+                    OutVal = (int)Math.Round(velo);
                     // Holds the trigger until CCValue falls back to Threshold or below, so one
                     // rise gives one note.
                     IsTriggered = true;

@@ -373,8 +373,9 @@ namespace PianoUserControl
             }
              
         }
-             public void ClearPiano()
-        {   for (int i = 0; i < PianoKeys.Count; i++)
+        public void ClearPiano()
+        {
+            for (int i = 0; i < PianoKeys.Count; i++)
             {
                 PianoKeys[i].MouseEnter -= PianoKey_MouseEnter;
                 PianoKeys[i].MouseLeave -= PianoKey_MouseLeave;
@@ -387,7 +388,7 @@ namespace PianoUserControl
             this.Grid1.Children.Clear();
         }
 
-            public void GeneratePiano()
+        public void GeneratePiano()
         {
             // Same white-key count as ResizeKeys; the positions here are provisional because
             // ResizeKeys sets the final layout below.
@@ -579,7 +580,7 @@ namespace PianoUserControl
         {
 
         }
-         public int CalcVelocity(double YPos, double PanelH)
+        public int CalcVelocity(double YPos, double PanelH)
         {
             int vel;
 
@@ -602,7 +603,7 @@ namespace PianoUserControl
             return vel;
         }
 
-           public void ResetTonebellStates(bool IgnoreLastSel)
+        public void ResetTonebellStates(bool IgnoreLastSel)
         {
             for (int i = 0; i < PianoKeys.Count; i++)
             {

@@ -110,7 +110,7 @@ namespace ToneBellUserControl {
         }
         public bool NoteDurationEnabled { get; set; } = true;
         #endregion
-        #region choordselect
+        #region chordselect
         private bool _ChordSelect = false;
         private bool _ChordSelect2 = false;
 
@@ -307,7 +307,7 @@ namespace ToneBellUserControl {
             return value;
         }
         #endregion
-        #region choord
+        #region chord
         public bool DualNote {
             get { return (bool)GetValue( DualNoteProperty ); }
             set { SetValue( DualNoteProperty, value ); }

@@ -1014,18 +1014,18 @@ namespace UserControls
                 // After a move, the canvas is resized to fit all pads. If any pad ended up at a
                 // negative position, the selected pads are shifted back so nothing sits left of or
                 // above the origin.
-                Point ExtremMax = GetMinMaxPos(true, false);
-                ChordStack.Width = ExtremMax.X;
-                ChordStack.Height = ExtremMax.Y;
-                Point ExtremMin = GetMinMaxPos(false, false);
+                Point ExtremeMax = GetMinMaxPos(true, false);
+                ChordStack.Width = ExtremeMax.X;
+                ChordStack.Height = ExtremeMax.Y;
+                Point ExtremeMin = GetMinMaxPos(false, false);
                 for (int i = 0; i < ChordPads.Count; i++)
                 {
                     if (ChordPads[i].Selected)
                     {
-                        if (ExtremMin.X < 0)
-                            Canvas.SetLeft(ChordPads[i], Canvas.GetLeft(ChordPads[i]) - ExtremMin.X);
-                        if (ExtremMin.Y < 0)
-                            Canvas.SetTop(ChordPads[i], Canvas.GetTop(ChordPads[i]) - ExtremMin.Y);
+                        if (ExtremeMin.X < 0)
+                            Canvas.SetLeft(ChordPads[i], Canvas.GetLeft(ChordPads[i]) - ExtremeMin.X);
+                        if (ExtremeMin.Y < 0)
+                            Canvas.SetTop(ChordPads[i], Canvas.GetTop(ChordPads[i]) - ExtremeMin.Y);
                     }
                 }
             }

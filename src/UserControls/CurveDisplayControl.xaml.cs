@@ -615,10 +615,10 @@ namespace UserControls
             double ypos = 0;
             for (int i = 0; i < 127; i++)
             {
-                Line Newlin = new Line();
-                Line Newlin2 = new Line();
-                Newlin.X1 = ((double)i / 127) * Canvas1.ActualWidth;
-                Newlin.X2 = Newlin.X1 + 1;
+                Line curveDot = new Line();
+                Line curveBar = new Line();
+                curveDot.X1 = ((double)i / 127) * Canvas1.ActualWidth;
+                curveDot.X2 = curveDot.X1 + 1;
                 
                 if (VelocityFixed)
                 {
@@ -652,29 +652,29 @@ namespace UserControls
 
                 // Canvas Y grows downward, so the fraction is flipped to put velocity 0 at the
                 // bottom edge.
-                Newlin.Y1 = Canvas1.ActualHeight - (ypos * Canvas1.ActualHeight);
-                Newlin.Y2 = Canvas1.ActualHeight - (ypos * Canvas1.ActualHeight);
-                Newlin.Stroke = CurveBrush;
-                Newlin.Opacity = 0.7;
-                Newlin2.X1 = Newlin.X1;
-                Newlin2.X2 = Newlin.X2;
-                Newlin2.Y1 = Newlin.Y1;
-                Newlin2.Y2 = Canvas1.ActualHeight;
-                Newlin2.Stroke = LineBrush;
-                Newlin2.Opacity = 0.1;
-                Newlin.StrokeThickness = 3;
+                curveDot.Y1 = Canvas1.ActualHeight - (ypos * Canvas1.ActualHeight);
+                curveDot.Y2 = Canvas1.ActualHeight - (ypos * Canvas1.ActualHeight);
+                curveDot.Stroke = CurveBrush;
+                curveDot.Opacity = 0.7;
+                curveBar.X1 = curveDot.X1;
+                curveBar.X2 = curveDot.X2;
+                curveBar.Y1 = curveDot.Y1;
+                curveBar.Y2 = Canvas1.ActualHeight;
+                curveBar.Stroke = LineBrush;
+                curveBar.Opacity = 0.1;
+                curveDot.StrokeThickness = 3;
                 // The bar is added before the dot so that the dot draws over it.
-                Canvas1.Children.Add(Newlin2);
-                Canvas1.Children.Add(Newlin);
+                Canvas1.Children.Add(curveBar);
+                Canvas1.Children.Add(curveDot);
             }
-            Line Newlin3 = new Line();
-            Newlin3.X1 = 5;
-            Newlin3.X2 = 5;
-            Newlin3.Y1 = 5;
-            Newlin3.Y2 = 5;
-            Newlin3.Stroke = Brushes.White;
-            Newlin3.StrokeThickness = 2;
-            Canvas1.Children.Add(Newlin3);
+            Line cornerDot = new Line();
+            cornerDot.X1 = 5;
+            cornerDot.X2 = 5;
+            cornerDot.Y1 = 5;
+            cornerDot.Y2 = 5;
+            cornerDot.Stroke = Brushes.White;
+            cornerDot.StrokeThickness = 2;
+            Canvas1.Children.Add(cornerDot);
 
             // The markers and guides are added after the curve so they draw on top. A marker that
             // is hidden at paint time is left off the canvas until the next repaint.
