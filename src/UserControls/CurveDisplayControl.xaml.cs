@@ -473,11 +473,11 @@ namespace UserControls
         {
             if ((bool)e.NewValue)
             {
-                ToneBellRect.Cursor = Cursors.Cross;
+                CurveBorder.Cursor = Cursors.Cross;
             }
             else
             {
-                ToneBellRect.Cursor = Cursors.Arrow;
+                CurveBorder.Cursor = Cursors.Arrow;
             }
         }
 
@@ -710,7 +710,7 @@ namespace UserControls
             ThresLine.Y2 = ThresLine.Y1;
             // The threshold marker takes the border's brush as it is at load; later border brush
             // changes do not reach it.
-            ThresLine.Stroke = ToneBellRect.BorderBrush;
+            ThresLine.Stroke = CurveBorder.BorderBrush;
             ThresLine.StrokeThickness = 2;
             ThresLine.StrokeDashArray = new DoubleCollection(new List<double>() { 1, 1 });
             
