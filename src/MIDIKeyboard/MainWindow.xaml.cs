@@ -783,15 +783,11 @@ namespace MIDIKeyboard
         {
             // The trigger CC feeds the breath velocity detector. Every other controller number is
             // only echoed, and only when both thru options allow it.
-            if (e.Val1 == PrgSet.TriggerCC)
+            var isTriggerCC = e.Val1 == PrgSet.TriggerCC;
+            if (isTriggerCC)
             {
+                // The trigger value goes straight to MVelo; the curve display follows below.
                 MVelo.CCValue = e.Val2;
-                // The curve display is a WPF control, so it is updated through the Dispatcher. The
-                // trigger value itself goes straight to MVelo.
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action<int>)((ix) =>
-                {
-                    Cur1.Value = ix;
-                }), e.Val2);
                 // Switch-CC echo-back
                 if (PrgSet.MIDICCThru && PrgSet.TriggerCCThru)
                     MOut1.SendCC(e.Ch, e.Val1, e.Val2);
@@ -806,9 +802,13 @@ namespace MIDIKeyboard
 
             // Breath actions
 
-            // The pads are added and removed on the UI thread, so they are read there too.
+            // The curve display and the pads are WPF controls, added and removed on the UI thread,
+            // so they are updated and read there, in one dispatch per message.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
             {
+                if (isTriggerCC)
+                    Cur1.Value = e.Val2;
+
                 if ((ChordPadMgr1.LastActivatedCP > -1) && (ChordPadMgr1.LastActivatedCP < ChordPadMgr1.ChordPads.Count) && (ChordPadMgr1.ChordPads.Count > 0))
                 {
                     // Only the last activated pad reacts to breath and mouse CC, and only while it is
